@@ -1,0 +1,14 @@
+namespace VistaGlazz.Business
+{
+    /// <summary>
+    /// Each patch target is in exactly one of these states; Corrupt covers files matching neither
+    /// known form.
+    /// </summary>
+    internal enum PatchState
+    {
+        Original,
+        Patchable,
+        Patched,
+        Corrupt,
+    }
+}
