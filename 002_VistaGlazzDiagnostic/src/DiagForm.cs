@@ -154,11 +154,11 @@ namespace VistaGlazz.Diagnostic
 
                 DiagnoseAction("Checking file patch state:\t", delegate
                 {
-                    // ToLower comes before Replace so that "Invalid" matches. The "!" prefix makes
+                    // ToLower comes before Replace so that "Corrupt" matches. The "!" prefix makes
                     // Log print the result in red.
-                    return (fileState = manager.GetState(filedef)).ToString().ToLower().Replace("invalid", "!unsupported");
+                    return (fileState = manager.GetState(filedef)).ToString().ToLower().Replace("corrupt", "!unsupported");
                 });
-                if (fileState == PatchState.Invalid) _invalidFound = true;
+                if (fileState == PatchState.Corrupt) _invalidFound = true;
 
                 LogLine(); // Spacer
 
@@ -223,12 +223,12 @@ namespace VistaGlazz.Diagnostic
 
                 DiagnoseAction("Checking file patch state:\t", delegate
                 {
-                    return (fileState = manager.GetState(resdef)).ToString().ToLower().Replace("invalid", "!unsupported");
+                    return (fileState = manager.GetState(resdef)).ToString().ToLower().Replace("corrupt", "!unsupported");
                 });
 
                 LogLine(); // Spacer
 
-                if (fileState == PatchState.Invalid) _invalidFound = true;
+                if (fileState == PatchState.Corrupt) _invalidFound = true;
 
                 DiagnoseAction("File version of the file:\t", delegate
                 {
@@ -328,8 +328,9 @@ namespace VistaGlazz.Diagnostic
             chkAutoFix.Enabled = true;
 
             // Copy the whole log to the clipboard and select all the text in the box.
-            txtLog.SelectAll();
-            // Copy takes only the selection, so SelectAll must come first.
+            // Not SelectAll: under Mono it selects nothing when the text ends with a line break.
+            txtLog.Select(0, txtLog.TextLength);
+            // Copy takes only the selection, so the whole text must be selected first.
             txtLog.Copy();
             txtLog.DeselectAll();
 
