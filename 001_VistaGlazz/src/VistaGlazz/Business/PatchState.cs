@@ -4,7 +4,7 @@ namespace VistaGlazz.Business
     /// Each patch target is in exactly one of these states; Corrupt covers files matching neither
     /// known form.
     /// </summary>
-    internal enum PatchState
+    public enum PatchState
     {
         Original,
         Patchable,

@@ -2,7 +2,7 @@ using System;
 using Microsoft.VisualBasic.ApplicationServices;
 
 namespace VistaGlazz.Business {
-    public class SingleInstanceManager : WindowsFormsApplicationBase {
+    internal class SingleInstanceManager : WindowsFormsApplicationBase {
         private VistaGlazz.App _app;
 
         public SingleInstanceManager() {

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace VistaGlazz {
+    /// <summary>
+    /// Interaction logic for MainUI.xaml
+    /// </summary>
+    public partial class MainUI : Window {
+        public MainUI() {
+            InitializeComponent();
+        }
+    }
+}
