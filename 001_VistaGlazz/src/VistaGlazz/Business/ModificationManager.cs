@@ -15,10 +15,9 @@ namespace VistaGlazz.Business
         #region Fields
 
         /// <summary>
-        /// The definitions file, beside the VistaGlazz assembly.
+        /// The definitions file, in the program's folder, beside VistaGlazz.exe.
         /// </summary>
-        internal static readonly string DefinitionsPath = Path.Combine(
-            Path.GetDirectoryName(typeof(ModificationManager).Assembly.Location), "Definitions.xml");
+        private static readonly string DefinitionsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Definitions.xml");
 
         private List<FileDefinitionHolder> _fileDefinitions = new List<FileDefinitionHolder>();
         private List<ResourceDefinitionHolder> _resourceDefinitions = new List<ResourceDefinitionHolder>();
