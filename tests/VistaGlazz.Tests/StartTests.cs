@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace VistaGlazz.Tests
@@ -10,14 +12,18 @@ namespace VistaGlazz.Tests
         [Fact]
         public void DiagnosticStartsOnceAndShowsItsWindow()
         {
+            // The in-process tests' windows may still be on the display, so a new window is awaited.
+            string[] before = VisibleWindows();
             using (Process first = StartDiagnostic())
             {
                 try
                 {
-                    // xdotool waits until a window of that title is shown.
-                    Process search = Process.Start(new ProcessStartInfo("timeout", "60 xdotool search --sync --name \"^VistaGlazz Diagnostic$\"") { UseShellExecute = false, RedirectStandardOutput = true });
-                    search.WaitForExit();
-                    Assert.Equal(0, search.ExitCode);
+                    Stopwatch watch = Stopwatch.StartNew();
+                    while (!VisibleWindows().Except(before).Any())
+                    {
+                        Assert.True(watch.Elapsed < TimeSpan.FromSeconds(60), "no window shown");
+                        Thread.Sleep(200);
+                    }
 
                     using (Process second = StartDiagnostic())
                     {
@@ -37,6 +43,17 @@ namespace VistaGlazz.Tests
         {
             string program = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VistaGlazzDiag.exe");
             return Process.Start(new ProcessStartInfo("mono", "\"" + program + "\"") { UseShellExecute = false });
+        }
+
+        private static string[] VisibleWindows()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("xdotool", "search --onlyvisible --name \"^VistaGlazz Diagnostic$\"") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process search = Process.Start(info))
+            {
+                string windows = search.StandardOutput.ReadToEnd();
+                search.WaitForExit();
+                return windows.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            }
         }
     }
 }
