@@ -58,6 +58,7 @@ namespace VistaGlazz.Tests
         public static DiagnosticRun Diagnose(bool autoFix)
         {
             DiagnosticRun run = new DiagnosticRun();
+            // Named in full: VistaGlazz.exe holds the older screen as DiagForm in the global namespace.
             using (VistaGlazz.Diagnostic.DiagForm form = new VistaGlazz.Diagnostic.DiagForm())
             using (Timer timer = new Timer { Interval = 100 })
             {
