@@ -134,9 +134,9 @@ public partial class DiagForm : Form {
 
         // 5. Check if the files on the system match the files we have in the library.
         foreach (VistaGlazz.Business.ResourceDefinitionHolder resdef in manager.ResourceDefinitions) {
-            // Resource files are looked up under a fixed path, not one derived from
+            // Resource files are looked up under %SystemRoot%\Resources, not under
             // Environment.SystemDirectory.
-            fileName = @"C:\Windows\Resources\" + resdef.FileName;
+            fileName = Environment.GetEnvironmentVariable("SystemRoot") + @"\Resources\" + resdef.FileName;
             LogLine("Processing RESOURCE \t" + fileName, Color.Green);
 
             Function<String> checkFunc1 = delegate() {

@@ -210,9 +210,9 @@ namespace VistaGlazz.Diagnostic
 
             foreach (ResourceDefinitionHolder resdef in manager.ResourceDefinitions)
             {
-                // Resource files are looked up under a fixed Windows path, not under
+                // Resource files are looked up under %SystemRoot%\Resources, not under
                 // Environment.SystemDirectory.
-                fileName = "C:\\Windows\\Resources\\" + resdef.FileName;
+                fileName = Environment.GetEnvironmentVariable("SystemRoot") + "\\Resources\\" + resdef.FileName;
 
                 LogLine("Processing RESOURCE \t" + fileName, Color.Green);
 
