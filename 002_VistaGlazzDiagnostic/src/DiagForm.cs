@@ -64,6 +64,8 @@ namespace VistaGlazz.Diagnostic
         void Diagnose(object sender, DoWorkEventArgs args)
         {
             bool autoFix = (bool)args.Argument;
+            // Reset before any early return, so a failed run doesn't offer the last run's repair.
+            _invalidFound = false;
 
             #region " Global information "
 
@@ -136,8 +138,6 @@ namespace VistaGlazz.Diagnostic
             string fileName, tempName;
             // Needs an initial value because it is only assigned inside a delegate.
             PatchState fileState = default(PatchState);
-
-            _invalidFound = false;
 
             // The delegates capture the shared fileName and tempName variables. That works only
             // because DiagnoseAction runs each delegate before the next assignment.
@@ -299,17 +299,16 @@ namespace VistaGlazz.Diagnostic
                 // Run SFC if the user confirmed.
                 this.Cursor = Cursors.WaitCursor;
                 LogLine("Windows Resource Checker has started.");
-                {
-                    // With UseShellExecute, Process.Start can return null when no new process is
-                    // started.
-                    Process uxthemeCheck = Process.Start(new ProcessStartInfo()
+                // With UseShellExecute, Process.Start can return null when no new process is
+                // started.
+                using (Process uxthemeCheck = Process.Start(new ProcessStartInfo()
                     {
                         FileName = "sfc",
                         Arguments = "/scannow",
                         UseShellExecute = true,
                         WindowStyle = ProcessWindowStyle.Normal
-                    });
-
+                    }))
+                {
                     if (uxthemeCheck != null)
                     {
                         // Blocks the UI thread until sfc exits; the wait cursor is the only
