@@ -59,6 +59,9 @@ namespace VistaGlazz.Diagnostic
             // The checkbox value is passed in because the worker must not read the control off the
             // UI thread.
             worker.RunWorkerAsync(chkAutoFix.Checked);
+            // The worker has taken en-US along; the UI thread gets the user's culture back, so the
+            // next run reports it again.
+            Thread.CurrentThread.CurrentCulture = _culture;
         }
 
         void Diagnose(object sender, DoWorkEventArgs args)

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace VistaGlazz.Tests
@@ -29,6 +31,19 @@ namespace VistaGlazz.Tests
                 Assert.Equal(new[] { "Diagnosis complete" }, run.Boxes);
                 Assert.Equal(run.Log, run.Clipboard.Replace("\r\n", "\n"));
             }
+        }
+
+        [Fact]
+        public void SecondDiagnoseStillReportsTheUsersCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            using (new TestSystem())
+            {
+                TestSystem.Diagnose(false);
+                Assert.Contains("Windows culture:\t\tGerman (Germany)", TestSystem.Diagnose(false).Log);
+            }
+            Thread.CurrentThread.CurrentCulture = culture;
         }
 
         [Fact]
