@@ -31,17 +31,17 @@ public partial class DiagForm : Form {
     /// </summary>
     private void Diagnose() {
         LogLine("Global information", Color.Green);
-        LogLine(String.Concat("Windows version:\t\t", Environment.OSVersion));
+        LogLine("Windows version:\t\t" + Environment.OSVersion);
         LogLine("Windows architecture:\t" + (CommonUtilities.IsSystem64Bit ? "64 bit" : "32 bit") + " mode");
         LogLine();
 
         // 1. Check file version.
-        Function<String> fileVersionFunc = delegate() {
+        Function<String> programVersionFunc = delegate() {
             // If the executable is missing, this throws, and the line reads "couldn't determine
             // (System.IO.FileNotFoundException)".
             return FileVersionInfo.GetVersionInfo(Environment.GetEnvironmentVariable("ProgramFiles") + @"\TalmeVan\VistaGlazz\VistaGlazz.exe").FileVersion;
         };
-        DiagnoseAction("VistaGlazz version:\t\t", fileVersionFunc);
+        DiagnoseAction("VistaGlazz version:\t\t", programVersionFunc);
         VistaGlazz.Business.ModificationManager manager = null;
 
         // 2. Loading definitions.
@@ -72,28 +72,28 @@ public partial class DiagForm : Form {
             fileName = Environment.SystemDirectory + @"\" + filedef.FileName;
             LogLine("Processing SYSTEM \t" + fileName, Color.Green);
 
-            Function<String> checkFunc1 = delegate() {
+            Function<String> fileExistsFunc = delegate() {
                 return File.Exists(fileName) ? "file exists" : "!file doesn't exist";
             };
-            DiagnoseAction("Checking if file exists:\t", checkFunc1);
+            DiagnoseAction("Checking if file exists:\t", fileExistsFunc);
 
-            Function<String> checkFunc2 = delegate() {
+            Function<String> patchStateFunc = delegate() {
                 // Only a state name that begins with "corrupt" turns red. If "corrupt" appears
                 // later in the name, the inserted "!" stays in the text.
                 return manager.GetState(filedef).ToString().ToLower().Replace("corrupt", "!corrupt");
             };
-            DiagnoseAction("Checking file patch state:\t", checkFunc2);
+            DiagnoseAction("Checking file patch state:\t", patchStateFunc);
             LogLine();
 
-            Function<String> fileVersionFunc2 = delegate() {
+            Function<String> fileVersionFunc = delegate() {
                 return FileVersionInfo.GetVersionInfo(fileName).FileVersion;
             };
-            DiagnoseAction("File version of the file:\t", fileVersionFunc2);
+            DiagnoseAction("File version of the file:\t", fileVersionFunc);
 
-            Function<String> checkFunc4 = delegate() {
+            Function<String> accessFunc = delegate() {
                 return CommonUtilities.FileInUse(fileName) ? "file is in use" : "file is accessible";
             };
-            DiagnoseAction("File access rights:\t\t", checkFunc4);
+            DiagnoseAction("File access rights:\t\t", accessFunc);
 
             Function<String> hashFunc = delegate() {
                 return manager.ComputeHash(filedef);
@@ -105,30 +105,30 @@ public partial class DiagForm : Form {
             // DiagnoseAction runs it at once, so each check must run before tempName is
             // reassigned.
             string tempName = fileName + ".vgorg";
-            Function<String> checkFunc3 = delegate() {
+            Function<String> vgorgFunc = delegate() {
                 // A leftover .vgorg is not flagged, unlike .vgpat, .vgtmp and .vgtmp2 below, which
                 // are prefixed with "!" so they show in red.
                 return (!File.Exists(tempName)) ? "doesn't exist" : "file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgorg:\t\t", checkFunc3);
+            DiagnoseAction("Extension .vgorg:\t\t", vgorgFunc);
 
             tempName = fileName + ".vgpat";
-            Function<String> checkFunc5 = delegate() {
+            Function<String> vgpatFunc = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgpat:\t\t", checkFunc5);
+            DiagnoseAction("Extension .vgpat:\t\t", vgpatFunc);
 
             tempName = fileName + ".vgtmp";
-            Function<String> checkFunc6 = delegate() {
+            Function<String> vgtmpFunc = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgtmp:\t\t", checkFunc6);
+            DiagnoseAction("Extension .vgtmp:\t\t", vgtmpFunc);
 
             tempName = fileName + ".vgtmp2";
-            Function<String> checkFunc7 = delegate() {
+            Function<String> vgtmp2Func = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgtmp2:\t\t", checkFunc7);
+            DiagnoseAction("Extension .vgtmp2:\t\t", vgtmp2Func);
             LogLine();
         }
 
@@ -139,26 +139,26 @@ public partial class DiagForm : Form {
             fileName = Environment.GetEnvironmentVariable("SystemRoot") + @"\Resources\" + resdef.FileName;
             LogLine("Processing RESOURCE \t" + fileName, Color.Green);
 
-            Function<String> checkFunc1 = delegate() {
+            Function<String> fileExistsFunc = delegate() {
                 return File.Exists(fileName) ? "file exists" : "!file doesn't exist";
             };
-            DiagnoseAction("Checking if file exists:\t", checkFunc1);
+            DiagnoseAction("Checking if file exists:\t", fileExistsFunc);
 
-            Function<String> checkFunc2 = delegate() {
+            Function<String> patchStateFunc = delegate() {
                 return manager.GetState(resdef).ToString().ToLower().Replace("corrupt", "!corrupt");
             };
-            DiagnoseAction("Checking file patch state:\t", checkFunc2);
+            DiagnoseAction("Checking file patch state:\t", patchStateFunc);
             LogLine();
 
-            Function<String> fileVersionFunc2 = delegate() {
+            Function<String> fileVersionFunc = delegate() {
                 return FileVersionInfo.GetVersionInfo(fileName).FileVersion;
             };
-            DiagnoseAction("File version of the file:\t", fileVersionFunc2);
+            DiagnoseAction("File version of the file:\t", fileVersionFunc);
 
-            Function<String> checkFunc4 = delegate() {
+            Function<String> accessFunc = delegate() {
                 return CommonUtilities.FileInUse(fileName) ? "file is in use" : "file is accessible";
             };
-            DiagnoseAction("File access rights:\t\t", checkFunc4);
+            DiagnoseAction("File access rights:\t\t", accessFunc);
 
             Function<String> hashFunc = delegate() {
                 return manager.ComputeHash(resdef);
@@ -167,28 +167,28 @@ public partial class DiagForm : Form {
             LogLine();
 
             string tempName = fileName + ".vgorg";
-            Function<String> checkFunc3 = delegate() {
+            Function<String> vgorgFunc = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgorg:\t\t", checkFunc3);
+            DiagnoseAction("Extension .vgorg:\t\t", vgorgFunc);
 
             tempName = fileName + ".vgpat";
-            Function<String> checkFunc5 = delegate() {
+            Function<String> vgpatFunc = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgpat:\t\t", checkFunc5);
+            DiagnoseAction("Extension .vgpat:\t\t", vgpatFunc);
 
             tempName = fileName + ".vgtmp";
-            Function<String> checkFunc6 = delegate() {
+            Function<String> vgtmpFunc = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgtmp:\t\t", checkFunc6);
+            DiagnoseAction("Extension .vgtmp:\t\t", vgtmpFunc);
 
             tempName = fileName + ".vgtmp2";
-            Function<String> checkFunc7 = delegate() {
+            Function<String> vgtmp2Func = delegate() {
                 return (!File.Exists(tempName)) ? "doesn't exist" : "!file exists and " + (CommonUtilities.FileInUse(tempName) ? "in use" : "accessible");
             };
-            DiagnoseAction("Extension .vgtmp2:\t\t", checkFunc7);
+            DiagnoseAction("Extension .vgtmp2:\t\t", vgtmp2Func);
             LogLine();
         }
     }
