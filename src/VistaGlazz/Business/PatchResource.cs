@@ -183,7 +183,6 @@ namespace VistaGlazz.Business
                     // no entries the result stays Patched. The result is cached until ResetState
                     // clears it.
                     _state = PatchState.Patched;
-                    PatchState entryState;
                     try
                     {
                         using (ResourceLibrary library = new ResourceLibrary(_pathOriginal))
@@ -191,8 +190,7 @@ namespace VistaGlazz.Business
                             library.OpenRead();
                             foreach (PatchResourceEntry entry in _entries)
                             {
-                                entryState = entry.GetState(library);
-                                switch (entryState)
+                                switch (entry.GetState(library))
                                 {
                                     case PatchState.Corrupt:
                                         _state = PatchState.Corrupt;
@@ -304,7 +302,6 @@ namespace VistaGlazz.Business
             _state = null;
             if (reloadAfterReset)
                 _ = State;
-            return;
         }
 
         /// <summary>
